@@ -27,9 +27,8 @@ namespace soldavex.ValheimMods
                         break;
                     default:
                         mLog.Error($"Recipe {rdo.Name} not supported");
-                        // An unknown recipe name ends the whole loop, so recipes listed after it
-                        // are never added.
-                        return;
+                        // An unknown recipe name leaves out only that recipe.
+                        continue;
                 }
                 // Lookup uses the custom recipe's name, not the JSON Name, to detect an existing
                 // entry.

@@ -53,6 +53,7 @@ namespace soldavex.ValheimMods
 
 		public static GameObject serpentPrefab = null;
 		public static GameObject leviathanPrefab = null;
+		public static GameObject splashPrefab = null;
 		static bool canSpawn = true;
 		public static bool testingFishSpawnLocation = false;
 
@@ -209,7 +210,7 @@ namespace soldavex.ValheimMods
 			// Waits 3 to 8 seconds, then spawns only where the sea is deeper than 12 units, below
 			// the float by the given depth.
 			yield return new WaitForSeconds(((float)rand.NextDouble() * 5f) + 3);
-			float bedDepth = Utils.GetPointDepth(position);
+			float bedDepth = global::Utils.GetPointDepth(position);
 			if (bedDepth > 12f)
 			{
 				var submerged = position + new Vector3(0f, -depth, 0f);
