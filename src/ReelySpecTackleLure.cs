@@ -340,6 +340,21 @@ namespace soldavex.ValheimMods
 
 		}
 
+		[HarmonyPatch(typeof(EffectArea), nameof(EffectArea.IsPointInsideArea))]
+		static class EffectArea_IsPointInsideArea_Patch
+		{
+			static bool Prefix(EffectArea.Type type, ref EffectArea __result)
+			{
+				// While a fish spawner's point is tested, the player base test finds no base.
+				if (testingFishSpawnLocation && type == EffectArea.Type.PlayerBase)
+				{
+					__result = null;
+					return false;
+				}
+				return true;
+			}
+		}
+
 		[HarmonyPatch(typeof(PlayerProfile), nameof(PlayerProfile.LoadPlayerData))]
 		private class PlayerProfile_LoadPlayerData_Patch
 		{

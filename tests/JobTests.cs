@@ -204,6 +204,21 @@ public class FishingTests : Loaded
     }
 
     [Fact]
+    public void NoBaseRestrictedSpawnLetsFishSpawnInsideABase()
+    {
+        var playerBase = Host.Prefab<EffectArea>("PlayerBase");
+        playerBase.GetComponent<EffectArea>().m_radius = 20f;
+        var point = new Vector3(5f, 0f, 5f);
+        SpawnSystem.SpawnData fish = new SpawnSystem.SpawnData { m_name = "Fish1" }, greyling = new SpawnSystem.SpawnData { m_name = "Greyling" };
+        Assert.False(new SpawnSystem().IsSpawnPointGood(fish, ref point));
+        Plugin.noBaseRestriction.Value = true;
+        Assert.True(new SpawnSystem().IsSpawnPointGood(fish, ref point));
+        Assert.False(new SpawnSystem().IsSpawnPointGood(greyling, ref point));
+        Plugin.noBaseRestriction.Value = false;
+        Object.Destroy(playerBase);
+    }
+
+    [Fact]
     public void AHookedFishSplashesWhenItHitsAtOrBelowTheWater()
     {
         Plugin.splashPrefab = new GameObject("Splash");
