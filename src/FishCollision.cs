@@ -29,17 +29,18 @@ namespace soldavex.ValheimMods
                 ActiveState += 1;
             else if (ActiveState == 2)
             {
-                mLog.Trace(string.Format("Fish collided going up {0} point {1} !!!!!!!", fgo.transform.rotation.x, collision.GetContact(0).point.y));
+                if (collision.contactCount > 0)
+                    mLog.Trace(string.Format("Fish collided going up {0} point {1} !!!!!!!", fgo.transform.rotation.x, collision.GetContact(0).point.y));
                 ActiveState += 1;
             }
             else if (ActiveState == 3)
             {
                 if (fishLevel >= 0)
                 {
-                    mLog.Trace(string.Format("Fish collided going down {0} point {1} !!!!!!!", fgo.transform.rotation.x, collision.GetContact(0).point.y));
-                    // Guards the contact read used for the splash position.
+                    // Guards the contact reads for the trace and the splash position.
                     if (collision.contactCount > 0)
                     {
+                        mLog.Trace(string.Format("Fish collided going down {0} point {1} !!!!!!!", fgo.transform.rotation.x, collision.GetContact(0).point.y));
                         Vector3 point = collision.GetContact(0).point;
                         Vector3 normal = collision.GetContact(0).normal;
                         GameObject.Instantiate(ReelySpecTackleLure.splashPrefab, point, Quaternion.identity);

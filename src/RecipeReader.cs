@@ -75,16 +75,15 @@ namespace soldavex.ValheimMods
             {
                 FileInfo fileInfo = new FileInfo(_assembly.Location);
                 var json_dir = fileInfo.DirectoryName;
-                // The backslash separator ties this path to Windows layouts.
-                var filename = $@"{json_dir}\RSTLrecipes.json";
+                var filename = Path.Combine(json_dir, "RSTLrecipes.json");
                 string json_rules = File.ReadAllText(filename);
-                // A file that deserializes to null (for example the literal null) is returned as
-                // null without using the defaults.
-                recipes = JsonConvert.DeserializeObject<Recipes>(json_rules);
+                // A file that deserializes to null (an empty file or the literal null) uses the
+                // defaults too.
+                recipes = JsonConvert.DeserializeObject<Recipes>(json_rules) ?? throw new InvalidDataException();
             }
             catch (Exception)
             {
-                mLog.Warning("Can't read RSTLrecipies.json. Using default config.");
+                mLog.Warning("Can't read RSTLrecipes.json. Using default config.");
                 recipes = JsonConvert.DeserializeObject<Recipes>(defaultJson);
             }
             return recipes;

@@ -90,6 +90,11 @@ namespace soldavex.ValheimMods
 
             // Get Requirements
             var rList = rdo.Requirements;
+            if (rList == null)
+            {
+                mLog.Error($"Requirements for {customRecipe.RecipeName} are missing");
+                return false;
+            }
             // Requirement order in the JSON is kept in the recipe's resource list.
             Piece.Requirement[] reqs = new Piece.Requirement[rList.Count];
             for (int i=0;i<rList.Count;i++)

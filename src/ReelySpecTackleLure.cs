@@ -303,8 +303,10 @@ namespace soldavex.ValheimMods
 				if ( rawFishStation== null)
 					rawFishStation = recipe.m_craftingStation;
 				recipe.m_craftingStation= noCauldronRawFish.Value ? null : rawFishStation;
-				// Refreshes the local player's recipe list so the changed station shows up.
-				Player.m_localPlayer.UpdateKnownRecipesList();
+				// Refreshes the local player's recipe list, when there is one, so the changed station
+				// shows up.
+				if (Player.m_localPlayer != null)
+					Player.m_localPlayer.UpdateKnownRecipesList();
 			}
 		}
 

@@ -87,7 +87,7 @@ public class RecipeTests : Loaded
     [Fact]
     public void TheRecipeFileSkipsAnUnknownNameAndFallsBackWhenMalformed()
     {
-        var file = Path.GetDirectoryName(typeof(Plugin).Assembly.Location) + @"\RSTLrecipes.json";
+        var file = Path.Combine(Path.GetDirectoryName(typeof(Plugin).Assembly.Location), "RSTLrecipes.json");
         try
         {
             File.WriteAllText(file, "{ RecipeList: [ { Name: 'Recipe_Unknown' }, { Name: 'Recipe_FishingBait', Amount: 5, Enabled: true,"
@@ -97,9 +97,12 @@ public class RecipeTests : Loaded
             Assert.Null(Recipe("Recipe_FishingRod"));
             Assert.Equal("Recipe_FishingBait: 5 FishingBait at piece_cauldron level 1, repaired at none; Entrails 2 +0/level", Host.Describe(Recipe("Recipe_FishingBait")));
 
-            File.WriteAllText(file, "{ RecipeList: [");
-            Assert.Contains("Using default config", Logged(() => Type("rstl config")));
-            Assert.Equal(2, Plugin.rstlRecipes.RecipeList.Count);
+            foreach (var malformed in new[] { "{ RecipeList: [", "" })
+            {
+                File.WriteAllText(file, malformed);
+                Assert.Contains("Using default config", Logged(() => Type("rstl config")));
+                Assert.Equal(2, Plugin.rstlRecipes.RecipeList.Count);
+            }
         }
         finally
         {
