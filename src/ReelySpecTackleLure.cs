@@ -369,7 +369,7 @@ namespace soldavex.ValheimMods
 					{
 						// Recipes are added when the local player's data loads, when ObjectDB and
 						// ZNetScene are available.
-						RecipieMaker.InitFishingRecipes(rstlRecipes);
+						RecipeMaker.InitFishingRecipes(rstlRecipes);
 						SetRawFishStation();
 					}
 				}

@@ -3,7 +3,7 @@ using UnityEngine;
 
 namespace soldavex.ValheimMods
 {
-    internal class RecipieMaker
+    internal class RecipeMaker
     {
 
         private static Logging mLog = Logging.GetLogger();
