@@ -75,14 +75,14 @@ namespace soldavex.ValheimMods
             }
 
             // Get Item
-            GameObject fishingRodObj = ObjectDB.instance.GetItemPrefab(customRecipe.Prefab);
-            if (fishingRodObj == null)
+            GameObject itemObj = ObjectDB.instance.GetItemPrefab(customRecipe.Prefab);
+            if (itemObj == null)
             {
                 mLog.Error($"Item {customRecipe.Prefab} prefab is missing");
                 return false;
             }
             ItemDrop item;
-            if (!fishingRodObj.TryGetComponent(out item))
+            if (!itemObj.TryGetComponent(out item))
             {
                 mLog.Error($"ItemDrop {customRecipe.Prefab} component is missing");
                 return false;

@@ -214,8 +214,8 @@ namespace soldavex.ValheimMods
 			if (bedDepth > 12f)
 			{
 				var submerged = position + new Vector3(0f, -depth, 0f);
-				var serpent = Instantiate(prefab, submerged, Quaternion.identity);
-				if (serpent.TryGetComponent(out Character c))
+				var creature = Instantiate(prefab, submerged, Quaternion.identity);
+				if (creature.TryGetComponent(out Character c))
 				{
 					// Upgrade odds are 1 in 5 at night and 1 in 10 by day; the second roll decides
 					// between level 3 and level 2.
