@@ -42,7 +42,6 @@ namespace soldavex.ValheimMods
                     {
                         mLog.Trace(string.Format("Fish collided going down {0} point {1} !!!!!!!", fgo.transform.rotation.x, collision.GetContact(0).point.y));
                         Vector3 point = collision.GetContact(0).point;
-                        Vector3 normal = collision.GetContact(0).normal;
                         GameObject.Instantiate(ReelySpecTackleLure.splashPrefab, point, Quaternion.identity);
                     }
                     ActiveState = 0;

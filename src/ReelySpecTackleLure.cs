@@ -223,12 +223,12 @@ namespace soldavex.ValheimMods
 					{
 						if (rand.Next(EnvMan.instance.IsNight() ? 5 : 10) == 0)
 						{
-							(c).SetLevel(3);
+							c.SetLevel(3);
 							c.transform.localScale *= 1.5f;
 						}
 						else
 						{
-							(c).SetLevel(2);
+							c.SetLevel(2);
 							c.transform.localScale *= 1.25f;
 						}
 					}
@@ -435,7 +435,7 @@ namespace soldavex.ValheimMods
 									{
 										int tmp;
 										if (int.TryParse(value, out tmp))
-											debugLevel.Value = Utils.Guardrails(tmp, 1, 5);
+											debugLevel.Value = Utils.Guardrails(tmp, Logging.ERROR, Logging.TRACE);
 										Log.LogLevel = debugLevel.Value;
 									}
 									break;
